@@ -14,6 +14,8 @@ namespace sao_updater
 
         static void Main(string[] args)
         {
+            if (args.Length > 0)
+                website = args[0];
             // dependencies
             List<string> files = new List<string>
             {
