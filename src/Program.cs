@@ -90,8 +90,8 @@ namespace sao_updater
 
         static private void DownloadFiles(string fname)
         {
-            WebClient wc = new WebClient();
-            wc.DownloadFile(website + fname + "?raw=true", fname);
+            using (WebClient wc = new WebClient())
+                wc.DownloadFile(website + fname + "?raw=true", fname);
         }
     }
 }
