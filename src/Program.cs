@@ -57,7 +57,7 @@ namespace sao_updater
                 if (!File.Exists(fname))
                 {
                     Console.Write(" download ... ");
-                    DownloadFiles(fname);
+                    DownloadFile(fname);
                 }
                 Console.WriteLine("OK");
             }
@@ -67,12 +67,12 @@ namespace sao_updater
             if (!File.Exists("platforms/qwindows.dll"))
             {
                 Console.Write(" download ... ");
-                DownloadFiles("platforms/qwindows.dll");
+                DownloadFile("platforms/qwindows.dll");
             }
             Console.WriteLine("OK");
             // update application
             Console.WriteLine("download application {0}\t... ", app);
-            DownloadFiles(app);
+            DownloadFile(app);
             Console.WriteLine("OK");
             Console.WriteLine("Done!");
             // exec app
@@ -88,7 +88,7 @@ namespace sao_updater
             Console.WriteLine("{0} not found!", app);
         }
 
-        static private void DownloadFiles(string fname)
+        static private void DownloadFile(string fname)
         {
             using (WebClient wc = new WebClient())
                 wc.DownloadFile(website + fname + "?raw=true", fname);
